@@ -14,7 +14,7 @@ namespace SimpleGAMeasurement
 		/// </summary>
 		internal static IDictionary<string, string> CreatePageTrack(Uri uri, string title, IDictionary<string, string> extraParameters = null)
 		{
-			var result = extraParameters != null ? new Dictionary<string, string>(extraParameters) : new Dictionary<string, string>();
+			IDictionary<string, string> result = extraParameters != null ? new Dictionary<string, string>(extraParameters) : new Dictionary<string, string>();
 			result.Add("dh", uri.Host);
 			result.Add("dp", uri.AbsolutePath);
 			result.Add("dt", title);
@@ -25,7 +25,7 @@ namespace SimpleGAMeasurement
 		internal static IDictionary<string, string> CreateScreenTrack(string screenName, IDictionary<string, string> extraParameters = null)
 		{
 			// Unlike the other builders, extraParameters is copied without a null check.
-			var result = new Dictionary<string, string>(extraParameters);
+			IDictionary<string, string> result = new Dictionary<string, string>(extraParameters);
 
 			// 画面名が追加パラメータで指定されていないなら
 			if (!result.ContainsKey("cd")) result.Add("cd", screenName);
@@ -41,7 +41,7 @@ namespace SimpleGAMeasurement
 		/// </summary>
 		internal static IDictionary<string, string> CreateEventTrack(string category, string action, string label = null, int? value = null, IDictionary<string, string> extraParameters = null)
 		{
-			var result = extraParameters != null ? new Dictionary<string, string>(extraParameters) : new Dictionary<string, string>();
+			IDictionary<string, string> result = extraParameters != null ? new Dictionary<string, string>(extraParameters) : new Dictionary<string, string>();
 			result.Add("ec", category);
 			result.Add("ea", action);
 
@@ -60,7 +60,7 @@ namespace SimpleGAMeasurement
 
 		internal static IDictionary<string, string> CreateExceptionTrack(string description, bool isFatal, IDictionary<string, string> extraParameters = null)
 		{
-			var result = extraParameters != null ? new Dictionary<string, string>(extraParameters) : new Dictionary<string, string>();
+			IDictionary<string, string> result = extraParameters != null ? new Dictionary<string, string>(extraParameters) : new Dictionary<string, string>();
 			result.Add("exd", description);
 			result.Add("exf", isFatal ? "1" : "0");
 			result.Add(HitType.Exception.ToHitTypeParameter());

@@ -14,7 +14,8 @@ namespace SimpleGAMeasurement
 	/// </summary>
 	public abstract class Tracker
 	{
-		private const string Endpoint = "https://www.google-analytics.com/collect";
+		// SIMPLEGA_ENDPOINT points the hits at another collect address, such as the stand-in.
+		private static readonly string Endpoint = Environment.GetEnvironmentVariable("SIMPLEGA_ENDPOINT") ?? "https://www.google-analytics.com/collect";
 		private int version;
 		private string trackingId;
 		private string clientId;
@@ -33,7 +34,7 @@ namespace SimpleGAMeasurement
 			this.trackingId = trackingId;
 			this.clientId = clientId;
 			this.version = version;
-			client.DefaultRequestHeaders.Add("User-Agent", ua);
+			client.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", ua);
 		}
 
 		protected virtual IEnumerable<KeyValuePair<string, string>> RequiredParams => new Dictionary<string, string>
