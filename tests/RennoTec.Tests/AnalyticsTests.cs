@@ -47,7 +47,7 @@ namespace RennoTec.Tests
             return hit;
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
