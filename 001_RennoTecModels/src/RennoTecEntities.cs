@@ -19,12 +19,6 @@ namespace RennoTec.Models
         private static string schemaAppliedTo;
         private bool disposed;
 
-        static RennoTecEntities()
-        {
-            // The provider creates no database; Schema.sql makes the tables.
-            Database.SetInitializer<RennoTecEntities>(null);
-        }
-
         public RennoTecEntities() : base(Connect(), true)
         {
         }
@@ -86,6 +80,8 @@ namespace RennoTec.Models
             SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
             SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
             SetProviderServices("System.Data.SQLite", (DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices)));
+            // The provider creates no database; Schema.sql makes the tables.
+            SetDatabaseInitializer<RennoTecEntities>(null);
         }
     }
 }
