@@ -31,8 +31,8 @@ namespace RennoTec.Models
             Progress = progress;
             Size = size;
             ProgressPercentage = (phage + (size == 0 ? 1d : (double)progress / size)) / 3;
-            foreach (var name in new[] { "Phage", "Progress", "Size", "ProgressPercentage" })
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+            // One notice a report, naming no property: all four changed together.
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ namespace RennoTec.ViewModels
     using Livet;
     using Livet.Commands;
     using Livet.Messaging;
-    using Livet.Messaging.IO;
     using Microsoft.WindowsAPICodePack.Taskbar;
     using Parago.Windows;
     using RennoTec.Models;
@@ -188,6 +187,17 @@ namespace RennoTec.ViewModels
                 _SearchResult = value;
                 RaisePropertyChanged("SearchResult");
             }
+        }
+
+        public BookShelfCollectionViewModel()
+        {
+            BooksSource = new ObservableSynchronizedCollection<BookViewModel>();
+            SearchResult = new ObservableSynchronizedCollection<BookViewModel>();
+            SearchHistory = new SearchHistory();
+            Books = new CollectionViewSource { Source = BooksSource };
+            Books.Filter += BooksFilter;
+            SortTypes = CreateSortTypes();
+            SelectedSort = SortTypes.First();
         }
 
         public void Initialize()

@@ -5,13 +5,10 @@ using System.Windows;
 using System.Linq.Expressions;
 using Livet;
 using Livet.Commands;
-using Livet.EventListeners;
 using Livet.Messaging;
-using Livet.Messaging.IO;
 using System.Threading.Tasks;
 using Ionic.Zip;
 using System.Xml.Linq;
-using Models;
 using RennoTec.Models;
 using Codeplex.Data;
 using RennoTec.Models.Epub;
@@ -233,6 +230,14 @@ namespace RennoTec.ViewModels {
                 return _InitializeCommand;
             }
         }
+
+        /// <summary>
+        /// Saves the read time and count whenever the book is opened; attached once however often the item loads.
+        /// </summary>
+        public void Initialize() {
+            PropertyChanged -= SaveBookData;
+            PropertyChanged += SaveBookData;
+        }
         #endregion
         #region delete
         private ListenerCommand<Livet.ObservableSynchronizedCollection<BookViewModel>> _DeleteCommand;
@@ -271,9 +276,9 @@ namespace RennoTec.ViewModels {
         /// lastreadat, 読んだ回数の更新
         /// </summary>
         private async void SaveBookData(Object sender, PropertyChangedEventArgs e) {
-            // This acts only on the "IsOpened" property name, and only while IsOpen is true. It
+            // This acts only on the "IsOpen" property name, and only while IsOpen is true. It
             // stamps the read time and adds one to the read count.
-            if (e.PropertyName == "IsOpened" && this.IsOpen) {
+            if (e.PropertyName == "IsOpen" && this.IsOpen) {
                 var entities = RennoTecEntities.CurrentEntities;
                 // The book is looked up again by Identifier in the shared context so that
                 // SaveChangesAsync persists the change. If no row matches, nothing is saved.

@@ -1,8 +1,6 @@
 using Livet;
 using Livet.Commands;
 using Livet.Messaging;
-using Livet.Messaging.Windows;
-using Livet.EventListeners;
 using System.Windows.Controls;
 using System;
 using RennoTec.Utils;

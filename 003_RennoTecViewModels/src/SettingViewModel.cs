@@ -283,12 +283,14 @@ namespace RennoTec.ViewModels
                 // Authentication failure keeps settings open with the failure shown.
                 IsOpen = true;
                 LoginFailed = true;
+                return;
             }
             catch (ArgumentException)
             {
                 // Keeps settings open without marking the login as failed.
                 IsOpen = true;
                 LoginFailed = false;
+                return;
             }
             finally
             {
@@ -301,7 +303,8 @@ namespace RennoTec.ViewModels
                 RaisePropertyChanged("Authorized");
             }
 
-            // Reached only after success or one of the catches that fall through.
+            // Reached only after success or one of the catches that fall through (LoginFailedException,
+            // RegistryDeviceException).
             IsOpen = false;
             ShowAbout();
         }
@@ -614,6 +617,17 @@ namespace RennoTec.ViewModels
 
 
         #region ShelfSelectCommand
+        public ListenerCommand<Shelf> ShelfSelectCommand
+        {
+            get
+            {
+                if (_ShelfSelectCommand == null)
+                    _ShelfSelectCommand = new ListenerCommand<Shelf>(ShelfSelect);
+                return _ShelfSelectCommand;
+            }
+        }
+        private ListenerCommand<Shelf> _ShelfSelectCommand;
+
         public async void ShelfSelect(Shelf parameter)
         {
             try
