@@ -33,6 +33,7 @@ namespace RennoTec
             {
                 ViewModelRoot.BookShelves.Initialize();
                 ViewModelRoot.Welcome.Update();
+                ViewModelRoot.Store.GoHome();
             };
             new MainWindow { DataContext = ViewModelRoot }.Show();
             Setting.Open();

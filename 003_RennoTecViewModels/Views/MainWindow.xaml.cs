@@ -1,4 +1,5 @@
 using System.Windows;
+using RennoTec.ViewModels;
 
 namespace RennoTec.Views
 {
@@ -7,6 +8,16 @@ namespace RennoTec.Views
         public MainWindow()
         {
             InitializeComponent();
+        }
+
+        private void OpenDebug(object sender, RoutedEventArgs e)
+        {
+            new Window { Title = "デバッグ", Content = App.ViewModelRoot.Debug, Owner = this, Width = 480, Height = 420 }.Show();
+        }
+
+        private void CloseEntry(object sender, RoutedEventArgs e)
+        {
+            ((MainWindowViewModel)DataContext).Entry = null;
         }
     }
 }
