@@ -46,7 +46,7 @@ namespace RennoTec.Views
             var browser = (WebBrowser)sender;
             var viewer = (BookViewerViewModel)browser.DataContext;
             // The PDF viewer's zoom takes the style's PDF size.
-            Action show = () => { if (viewer.PdfPath != null) browser.Navigate(new Uri(viewer.PdfPath + "#zoom=" + viewer.Style.PdfSize)); };
+            Action show = () => { if (viewer.PdfPath != null) browser.Navigate(new UriBuilder(new Uri(viewer.PdfPath)) { Fragment = "zoom=" + viewer.Style.PdfSize }.Uri); };
             Follow(browser, viewer, "PdfPath", show);
             Follow(browser, viewer.Style, "PdfSize", show);
         }

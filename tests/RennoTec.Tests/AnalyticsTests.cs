@@ -43,7 +43,7 @@ namespace RennoTec.Tests
         public Dictionary<string, string> Next()
         {
             Assert.True(hits.TryTake(out var hit, 5000), "no hit arrived");
-            Thread.Sleep(100); // lets the tracker clear its in-flight flag before the next send
+            Thread.Sleep(200); // lets the tracker clear its in-flight flag before the next send
             return hit;
         }
 
