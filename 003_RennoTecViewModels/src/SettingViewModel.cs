@@ -561,6 +561,9 @@ namespace RennoTec.ViewModels
                 var books = new List<Book>();
 
                 var context = RennoTecEntities.CurrentEntities;
+                // The listed shelf may belong to a context that BookShelves.Initialize disposed, so it
+                // is found again in the context in use. The default shelf (Id 0) has no row.
+                parameter = context.Shelf.Find(parameter.Id) ?? parameter;
                 books = context.Book.Where(book => book.ShelfId == parameter.Id).ToList();
 
                 if (books.Count > 0)
