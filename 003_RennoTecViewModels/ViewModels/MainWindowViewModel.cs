@@ -158,6 +158,11 @@ namespace RennoTec.ViewModels
             }
         }
 
+        /// <summary>
+        /// The list item that opened the book, held only while the viewer is open.
+        /// </summary>
+        public BookViewModel Opener { get; set; }
+
         private bool _IsOpen;
 
         public bool IsOpen
@@ -166,6 +171,12 @@ namespace RennoTec.ViewModels
             set
             {
                 _IsOpen = value;
+                // Closing tells the list item, so that its next open is counted again.
+                if (!value && Opener != null)
+                {
+                    Opener.IsOpen = false;
+                    Opener = null;
+                }
                 RaisePropertyChanged("IsOpen");
             }
         }

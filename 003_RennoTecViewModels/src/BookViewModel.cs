@@ -218,6 +218,7 @@ namespace RennoTec.ViewModels {
             App.MessageLogs.Send(
                 book.Name + "を開いています。", MessageType.Information, true);
             IsOpen = true;
+            App.ViewModelRoot.BookFlyout.Opener = this;
             App.ViewModelRoot.BookFlyout.OpenBook(book);
         }
         #endregion
