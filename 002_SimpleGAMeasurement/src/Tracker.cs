@@ -45,8 +45,7 @@ namespace SimpleGAMeasurement
 		};
 
 		/// <summary>
-		/// Fire-and-forget: exceptions other than HttpRequestException are not observed by the
-		/// caller.
+		/// Fire-and-forget: a post that fails in any way, a time-out included, queues the hit.
 		/// </summary>
 		public async void TrackAsync(IEnumerable<KeyValuePair<string, string>> parameters)
 		{
@@ -54,13 +53,12 @@ namespace SimpleGAMeasurement
 			try
 			{
 				// While another post is running, the hit is queued rather than sent in parallel.
-				if (Interlocked.Read(ref il) != 0)
+				if (Interlocked.CompareExchange(ref il, 1, 0) != 0)
 				{
 					FallbackQueue.Enqueue(new FailedTrack(tracking));
 				}
 				else
 				{
-					Interlocked.Increment(ref il);
 					var response = await client.PostAsync(Endpoint, new FormUrlEncodedContent(tracking));
 					// Any status whose reason phrase is not exactly "OK" counts as a failure and
 					// is queued.
@@ -71,7 +69,7 @@ namespace SimpleGAMeasurement
 					Interlocked.Decrement(ref il);
 				}
 			}
-			catch (HttpRequestException e)
+			catch (Exception)
 			{
 				FallbackQueue.Enqueue(new FailedTrack(tracking));
 				// Resets the flag so a failed send does not block all later hits.
@@ -84,7 +82,7 @@ namespace SimpleGAMeasurement
 
 		/// <summary>
 		/// Resends in queue order, removing an entry only after an "OK" reply, so a hit stays
-		/// queued until it succeeds.
+		/// queued until it succeeds; the first failure stops the resend until the next track call.
 		/// </summary>
 		private async void ResendAsync()
 		{
@@ -95,14 +93,14 @@ namespace SimpleGAMeasurement
 				{
 					// Stops when another post holds the flag; the next track call resumes the
 					// queue.
-					if (Interlocked.Read(ref il) == 1) break;
-					Interlocked.Increment(ref il);
+					if (Interlocked.CompareExchange(ref il, 1, 0) != 0) break;
 					var response = await client.PostAsync(Endpoint, new FormUrlEncodedContent(result.ToResendParams()));
 					if (response.ReasonPhrase == "OK")
 					{
 						FallbackQueue.TryDequeue(out result);
 					}
 					Interlocked.Decrement(ref il);
+					if (response.ReasonPhrase != "OK") break;
 				}
 				catch
 				{

@@ -18,11 +18,13 @@ namespace RennoTec.Tests
     /// <summary>Receives the hits on a loopback port that SIMPLEGA_ENDPOINT points at.</summary>
     sealed class CollectListener : IDisposable
     {
-        static readonly int Port = FreePort();
+        internal static readonly int Port = FreePort();
         static CollectListener() => Environment.SetEnvironmentVariable("SIMPLEGA_ENDPOINT", $"http://127.0.0.1:{Port}/collect");
 
         readonly HttpListener listener = new HttpListener();
         readonly BlockingCollection<Dictionary<string, string>> hits = new BlockingCollection<Dictionary<string, string>>();
+        public int Status = 200;
+        public int Pending => hits.Count;
 
         public CollectListener()
         {
@@ -35,6 +37,7 @@ namespace RennoTec.Tests
                     var context = await listener.GetContextAsync();
                     var form = System.Web.HttpUtility.ParseQueryString(await new StreamReader(context.Request.InputStream).ReadToEndAsync());
                     hits.Add(form.AllKeys.ToDictionary(k => k, k => form[k]));
+                    context.Response.StatusCode = Status;
                     context.Response.Close();
                 }
             });
@@ -139,19 +142,47 @@ namespace RennoTec.Tests
         {
             collect.Dispose();
             AppTrackingManager.SendScreenTracking("Queued");
+            AppTrackingManager.SendExceptionTracking("boom\r\n\tat Shelf");
             var deadline = DateTime.Now.AddSeconds(5);
             do { Thread.Sleep(50); AppTrackingManager.Backup(); }
-            while (File.ReadAllLines(backup).Length == 0 && DateTime.Now < deadline);
-            Assert.Single(File.ReadAllLines(backup));
+            while (File.ReadAllLines(backup).Length < 2 && DateTime.Now < deadline);
+            Assert.Equal(2, File.ReadAllLines(backup).Length);
 
             using var again = new CollectListener();
             AppTrackingManager.StartTracking("UA-1-1", "client-1", "App", "2.0", backup);
             Assert.False(File.Exists(backup));
             AppTrackingManager.SendScreenTracking("Next");
-            var hits = new[] { again.Next(), again.Next() };
-            var resent = Assert.Single(hits, h => h["cd"] == "Queued");
+            var hits = new[] { again.Next(), again.Next(), again.Next() };
+            var resent = Assert.Single(hits, h => h.GetValueOrDefault("cd") == "Queued");
             Assert.True(int.Parse(resent["qt"]) >= 0);
-            Assert.False(hits.Single(h => h["cd"] == "Next").ContainsKey("qt"));
+            Assert.Equal("boom\r\n\tat Shelf", Assert.Single(hits, h => h.ContainsKey("exd"))["exd"]);
+            Assert.False(hits.Single(h => h.GetValueOrDefault("cd") == "Next").ContainsKey("qt"));
+        }
+
+        [Fact]
+        public void TimedOutAndRefusedHits_AreQueued_AndResentOncePerTrackCall()
+        {
+            collect.Dispose();
+            var tracker = typeof(AppTrackingManager).GetField("tracker", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            var client = (System.Net.Http.HttpClient)typeof(Tracker).GetField("client", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tracker);
+            client.Timeout = TimeSpan.FromMilliseconds(300);
+            var mute = new TcpListener(IPAddress.Loopback, CollectListener.Port); // accepts, never answers
+            mute.Start();
+            AppTrackingManager.SendScreenTracking("Slow");
+            Thread.Sleep(1500);
+            mute.Stop();
+
+            using var again = new CollectListener { Status = 500 };
+            AppTrackingManager.SendScreenTracking("Refused");
+            Assert.Equal(new[] { "Refused", "Slow" }, new[] { again.Next()["cd"], again.Next()["cd"] });
+            Thread.Sleep(500);
+            Assert.Equal(0, again.Pending);
+
+            again.Status = 200;
+            AppTrackingManager.SendScreenTracking("Next");
+            var hits = new[] { again.Next(), again.Next(), again.Next() };
+            Assert.Equal(new[] { "Next", "Slow", "Refused" }, hits.Select(h => h["cd"]));
+            Assert.True(hits.Skip(1).All(h => h.ContainsKey("qt")));
         }
     }
 }
