@@ -68,6 +68,10 @@ namespace RennoTec.ViewModels
 
         private int ShelfId { get; set; }
 
+        private IDisposable booksRemoved;
+
+        private int searchCount;
+
         private int _SelectedIndex;
 
         public int SelectedIndex
@@ -95,14 +99,14 @@ namespace RennoTec.ViewModels
         public bool IsListModeTrue
         {
             get { return _IsListModeTrue; }
-            // IsListModeTrue and IsListModeFalse act as a radio pair. Each setter forces
-            // IsListMode to its own value, and neither raises its own change notification.
+            // IsListModeTrue and IsListModeFalse act as a radio pair. Each setter sets IsListMode
+            // from its value, and neither raises its own change notification.
             set
             {
                 if (_IsListModeTrue == value)
                     return;
                 _IsListModeTrue = value;
-                IsListMode = true;
+                IsListMode = value;
             }
         }
 
@@ -115,7 +119,7 @@ namespace RennoTec.ViewModels
                 if (_IsListModeFalse == value)
                     return;
                 _IsListModeFalse = value;
-                IsListMode = false;
+                IsListMode = !value;
             }
         }
 
@@ -236,12 +240,16 @@ namespace RennoTec.ViewModels
             }
 
             // Keeps SearchResult in step with BooksSource: a book removed from the source also
-            // leaves the visible result. A new subscription is added on each Initialize call.
-            var subscription = Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>
-                    (h => BooksSource.CollectionChanged += h, h => BooksSource.CollectionChanged -= h)
-                .Where(h => h.EventArgs.Action == NotifyCollectionChangedAction.Remove)
-                .Subscribe(h => h.EventArgs.OldItems.Cast<BookViewModel>().ForEach(v => SearchResult.Remove(v)));
-            CompositeDisposable.Add(subscription);
+            // leaves the visible result. BooksSource stays the same collection, so the subscription
+            // made on the first Initialize call serves every later one.
+            if (booksRemoved == null)
+            {
+                booksRemoved = Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>
+                        (h => BooksSource.CollectionChanged += h, h => BooksSource.CollectionChanged -= h)
+                    .Where(h => h.EventArgs.Action == NotifyCollectionChangedAction.Remove)
+                    .Subscribe(h => h.EventArgs.OldItems.Cast<BookViewModel>().ForEach(v => SearchResult.Remove(v)));
+                CompositeDisposable.Add(booksRemoved);
+            }
 
             // The source is attached after filling so the view starts from the loaded list. The
             // refresh reapplies BooksFilter and the sort.
@@ -296,13 +304,16 @@ namespace RennoTec.ViewModels
         }
 
         /// <summary>
-        /// Rebuilds the visible set for the new shelf and discards any search filtering. The search
-        /// history is left unchanged.
+        /// Rebuilds the visible set for the new shelf and discards any search filtering, search
+        /// history included, so the same word can be searched again on the new shelf.
         /// </summary>
         public void ChangeShelf(int parmeter)
         {
             this.ShelfId = parmeter;
             this.SearchResult.Clear();
+            this.SearchHistory.Clear();
+            RaisePropertyChanged("IsSearching");
+            RaisePropertyChanged("SearchWord");
 
             foreach (var bs in this.BooksSource)
             {
@@ -333,6 +344,8 @@ namespace RennoTec.ViewModels
             // returns here.
             if (parameter == SearchWord)
                 return;
+            // A later search replaces this one's results, and this one then stops.
+            var search = ++searchCount;
             SearchResult.Clear();
             // A blank word shows every book on the current shelf. It is still pushed into the
             // history below.
@@ -354,7 +367,10 @@ namespace RennoTec.ViewModels
                     }
                     // Books are matched one at a time and in BooksSource order, so results appear
                     // as each match completes. Books on other shelves are never matched.
-                    if (await b.Match(parameter))
+                    var matched = await b.Match(parameter);
+                    if (search != searchCount)
+                        return;
+                    if (matched)
                         SearchResult.Add(b);
                 }
             }

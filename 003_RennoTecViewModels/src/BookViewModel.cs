@@ -142,8 +142,9 @@ namespace RennoTec.ViewModels {
                 if (book.CoverPath == value)
                     return;
                 book.CoverPath = value;
-                // HasBookCover is raised whenever the cover path changes.
-                RaisePropertyChanged("HasBookCover");
+                // HasCover and TextColor are derived from the cover path, so they are raised with it.
+                RaisePropertyChanged("HasCover");
+                RaisePropertyChanged("TextColor");
                 RaisePropertyChanged("CoverPath");
             }
         }
@@ -320,13 +321,18 @@ namespace RennoTec.ViewModels {
                     (this.book.Publisher ?? "").Contains(parameter))
                 return true;
 
+            // A book with no local file has no text to search.
+            if (!HasLocalData)
+                return false;
+
             bool found = false;
             // Paths ending in "epub" are searched by chapter text. Every other path is opened as a
             // zip and searched through its table of contents entry.
             if (this.book.Path.EndsWith("epub"))
             {
                 //1. openepub, loadchapter
-                var od = new EpubOpener(this.book, "password");
+                // The using also closes the opener when loading or matching a chapter throws.
+                using var od = new EpubOpener(this.book, "password");
                 // Opening the book to search it also replaces the app-wide book data with this
                 // book's.
                 App.BookData = od.Initialize();
@@ -343,7 +349,8 @@ namespace RennoTec.ViewModels {
             }
             else
             {
-                var zip_file = new ZipFile(this.book.Path);
+                // The using also closes the zip when reading or parsing its toc throws.
+                using var zip_file = new ZipFile(this.book.Path);
                 var password = "password";
                 // Only the first entry whose file name ends in "toc" is read. Without one, the
                 // book matches only through the metadata checks above.
