@@ -145,11 +145,19 @@ namespace RennoTec.ViewModels
         public async void Initialize()
         {
             Message = null;
-            var profile = await Models.Settings.Current.LoadProfileAsync();
-            var item = profile;
-            // Shows the last name first, divided by a single space.
-            Name = item.user_profiles.last_name + " " + item.user_profiles.first_name;
-            Mail = item.notice_email;
+            try
+            {
+                var profile = await Models.Settings.Current.LoadProfileAsync();
+                var item = profile;
+                // Shows the last name first, divided by a single space.
+                Name = item.user_profiles.last_name + " " + item.user_profiles.first_name;
+                Mail = item.notice_email;
+            }
+            catch (Exception e)
+            {
+                // Name and Mail stay empty for the user to fill in.
+                Message = e.Message;
+            }
         }
 
         

@@ -417,6 +417,7 @@ namespace RennoTec.ViewModels
                 var result = await Setting.Login(LoginId, UserPassword);
                 if (result)
                 {
+                    LoginFailed = false;
                     Setting.Save();
                     Close();
                     AuthorizationSucceeded(this, null);
@@ -486,8 +487,9 @@ namespace RennoTec.ViewModels
                 var result = await Setting.RevokeDeviceAsync(parameter);
                 if (result)
                 {
-                    Devices[Devices.IndexOf(parameter)] = null;
+                    Devices.Remove(parameter);
                     RaisePropertyChanged("Devices");
+                    RaisePropertyChanged("RegistryLimited");
                 }
             }
             catch (Exception)
@@ -536,6 +538,8 @@ namespace RennoTec.ViewModels
             }
             catch (Exception)
             {
+                // The default shelf has no row to rename, and a failed save keeps the old name.
+                App.MessageLogs.Send(Resources.ShelfEditFailed, MessageType.Error, true);
             }
         }
         #endregion
@@ -574,17 +578,25 @@ namespace RennoTec.ViewModels
 
                     if (result == System.Windows.MessageBoxResult.Yes)
                     {
+                        // The shelf goes first: the default shelf has no row, so its removal throws
+                        // before any book is marked for removal.
+                        context.Shelf.Remove(parameter);
+
                         books.ForEach(book =>
                         {
-                            // Each book file is deleted from disk before its row is removed. Files
-                            // that no longer exist are skipped.
-                            if (System.IO.File.Exists(book.Path))
-                                System.IO.File.Delete(book.Path);
                             context.Book.Remove(book);
                         });
 
-                        context.Shelf.Remove(parameter);
                         await context.SaveChangesAsync();
+
+                        books.ForEach(book =>
+                        {
+                            // Each book file is deleted from disk only after its row is gone, so a
+                            // failed save leaves every book readable. Files that no longer exist
+                            // are skipped.
+                            if (System.IO.File.Exists(book.Path))
+                                System.IO.File.Delete(book.Path);
+                        });
 
                         RaisePropertyChanged("Shelves");
 
@@ -614,6 +626,7 @@ namespace RennoTec.ViewModels
             }
             catch (Exception)
             {
+                App.MessageLogs.Send(Resources.ShelfDeleteFailed, MessageType.Error, true);
             }
         }
         #endregion
