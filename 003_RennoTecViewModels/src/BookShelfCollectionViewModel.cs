@@ -310,20 +310,7 @@ namespace RennoTec.ViewModels
         public void ChangeShelf(int parmeter)
         {
             this.ShelfId = parmeter;
-            this.SearchResult.Clear();
-            this.SearchHistory.Clear();
-            RaisePropertyChanged("IsSearching");
-            RaisePropertyChanged("SearchWord");
-
-            foreach (var bs in this.BooksSource)
-            {
-                if (bs.ShelfId == this.ShelfId)
-                {
-                    this.SearchResult.Add(bs);
-                }
-            }
-
-            this.Books.View.Refresh();
+            ClearSearchWord();
         }
 
         private ListenerCommand<string> _SearchCommand;
@@ -572,8 +559,8 @@ namespace RennoTec.ViewModels
             SearchResult.Clear();
             RaisePropertyChanged("IsSearching");
             RaisePropertyChanged("SearchWord");
-            // Restores the full current-shelf list, the same set Initialize and ChangeShelf
-            // produce.
+            // Restores the full current-shelf list, the same set Initialize produces; ChangeShelf
+            // calls this after switching ShelfId.
             BooksSource.ToObservable().Subscribe(b =>
             {
                 if (b.ShelfId == ShelfId)

@@ -331,25 +331,22 @@ namespace RennoTec.ViewModels {
             if (this.book.Path.EndsWith("epub"))
             {
                 //1. openepub, loadchapter
-                // The using also closes the opener when loading or matching a chapter throws.
+                // 全部閉じる: the using closes the opener on every way out, a throw included.
                 using var od = new EpubOpener(this.book, "password");
                 // Opening the book to search it also replaces the app-wide book data with this
                 // book's.
                 App.BookData = od.Initialize();
                 var chapter = await od.LoadChapter();
 
-                // The result is kept before disposing, because the chapter comes from the opener
-                // that is disposed next.
+                // The result is taken while the opener is still open, because the chapter comes
+                // from it.
                 found = chapter.Match(parameter);
-
-                // 全部閉じる
-                od.Dispose();
 
                 return found;
             }
             else
             {
-                // The using also closes the zip when reading or parsing its toc throws.
+                // 全部閉じる: the using closes the zip on every way out, a throw included.
                 using var zip_file = new ZipFile(this.book.Path);
                 var password = "password";
                 // Only the first entry whose file name ends in "toc" is read. Without one, the
@@ -366,14 +363,10 @@ namespace RennoTec.ViewModels {
                     // case-sensitive and ordinal, like the metadata checks.
                     found = tocs.Any(d => ((dynamic)d).title.ToString().Contains(parameter));
 
-                    // 全部閉じる
-                    zip_file.Dispose();
-
                     return found;
                 }
                 else
                 {
-                    zip_file.Dispose();
                     return false;
                 }
             }

@@ -582,10 +582,7 @@ namespace RennoTec.ViewModels
                         // before any book is marked for removal.
                         context.Shelf.Remove(parameter);
 
-                        books.ForEach(book =>
-                        {
-                            context.Book.Remove(book);
-                        });
+                        context.Book.RemoveRange(books);
 
                         await context.SaveChangesAsync();
 
