@@ -13,7 +13,7 @@ namespace RennoTec.Models
 {
     /// <summary>
     /// Stores a local PDF as a book: a password-protected zip with the PDF and its "toc", and a Book row.
-    /// Works in three stages (Phage 0 reads the PDF, 1 collects the table of contents, 2 writes the zip);
+    /// Works in three stages (Phase 0 reads the PDF, 1 collects the table of contents, 2 writes the zip);
     /// ProgressPercentage spans all three and reaches 1 when the book file is written.
     /// </summary>
     public class EpubGenerator : INotifyPropertyChanged
@@ -22,15 +22,15 @@ namespace RennoTec.Models
 
         public long Size { get; private set; }
         public long Progress { get; private set; }
-        public int Phage { get; private set; }
+        public int Phase { get; private set; }
         public double ProgressPercentage { get; private set; }
 
-        private void Report(int phage, long progress, long size)
+        private void Report(int phase, long progress, long size)
         {
-            Phage = phage;
+            Phase = phase;
             Progress = progress;
             Size = size;
-            ProgressPercentage = (phage + (size == 0 ? 1d : (double)progress / size)) / 3;
+            ProgressPercentage = (phase + (size == 0 ? 1d : (double)progress / size)) / 3;
             // One notice a report, naming no property: all four changed together.
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
         }

@@ -17,7 +17,7 @@ namespace RennoTec.Properties
 
         public static string OfflineAuthorized => "サービスに接続できません。オフラインで {0} を起動しました。";
 
-        public static string RevokeDiviceFailed => "端末の登録解除に失敗しました。";
+        public static string RevokeDeviceFailed => "端末の登録解除に失敗しました。";
 
         public static string ShelfEditFailed => "本棚の名前を変更できませんでした。";
 

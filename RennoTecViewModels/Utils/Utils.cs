@@ -10,7 +10,7 @@ namespace RennoTec.Utils
         /// <summary>
         /// Calls the action on each change of the source's properties until the result is disposed.
         /// </summary>
-        public static IDisposable ThroughPropertyChaged(this INotifyPropertyChanged source, Action<PropertyChangedEventArgs> action)
+        public static IDisposable ThroughPropertyChanged(this INotifyPropertyChanged source, Action<PropertyChangedEventArgs> action)
         {
             PropertyChangedEventHandler handler = (_, e) => action(e);
             source.PropertyChanged += handler;

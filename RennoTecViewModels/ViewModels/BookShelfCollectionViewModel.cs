@@ -307,9 +307,9 @@ namespace RennoTec.ViewModels
         /// Rebuilds the visible set for the new shelf and discards any search filtering, search
         /// history included, so the same word can be searched again on the new shelf.
         /// </summary>
-        public void ChangeShelf(int parmeter)
+        public void ChangeShelf(int parameter)
         {
-            this.ShelfId = parmeter;
+            this.ShelfId = parameter;
             ClearSearchWord();
         }
 
@@ -390,10 +390,10 @@ namespace RennoTec.ViewModels
                     () =>
                 {
                     var EpubGenerator = new EpubGenerator();
-                    // Progress below 1 is reported per stage, with three stages and Phage as the
+                    // Progress below 1 is reported per stage, with three stages and Phase as the
                     // stage index. Reaching 1 switches the dialog and taskbar to the indeterminate
                     // saving state.
-                    IDisposable subscription = EpubGenerator.ThroughPropertyChaged(_ =>
+                    IDisposable subscription = EpubGenerator.ThroughPropertyChanged(_ =>
                     {
                         if (EpubGenerator.ProgressPercentage < 1)
                         {
@@ -401,7 +401,7 @@ namespace RennoTec.ViewModels
                                 string.Format(RennoTec.Properties.Resources.ExtractingProgress, EpubGenerator.Progress, EpubGenerator.Size, (int)(EpubGenerator.ProgressPercentage * 100)),
                                 MessageType.Information
                             );
-                            OnProgressUpdated(EpubGenerator.Size, EpubGenerator.Progress, stages: 3, part: EpubGenerator.Phage);
+                            OnProgressUpdated(EpubGenerator.Size, EpubGenerator.Progress, stages: 3, part: EpubGenerator.Phase);
                         }
                         else
                         {

@@ -355,8 +355,8 @@ namespace RennoTec.ViewModels {
                 if (toc_zip_entry != null)
                 {
                     // convert to string
-                    var toc_xml_text = await toc_zip_entry.ReadAsStringAsync(password);
-                    dynamic tocObject = DynamicJson.Parse(toc_xml_text);
+                    var toc_json_text = await toc_zip_entry.ReadAsStringAsync(password);
+                    dynamic tocObject = DynamicJson.Parse(toc_json_text);
                     var tocs = (object[])tocObject.toc;
 
                     // Each table of contents item must carry a title member. The match is

@@ -92,12 +92,12 @@ namespace RennoTec.ViewModels
             
             var context = Models.RennoTecEntities.CurrentEntities;
             var books = context.Book.Where(b => b.Id == this.BookId);
-            var _book = books.ToList();
+            var found = books.ToList();
             // No book with this id leaves nothing changed, but the save and the shelf refresh
             // still run.
-            if (_book.Count > 0)
+            if (found.Count > 0)
             {
-                Models.Book b = _book[0];
+                Models.Book b = found[0];
                 b.ShelfId = this.ShelfId;
             }
             // Saves every pending change in the shared context, not only this book's shelf change.

@@ -70,7 +70,7 @@ namespace RennoTec.ViewModels
                 // True when at least one stored shelf is Selected. The default shelf is marked
                 // selected only when no stored shelf is, so "no selection in the database" means
                 // the default shelf.
-                var isAllNotSelected = context.Shelf.Where(x => x.Selected).Count() > 0;
+                var anySelected = context.Shelf.Where(x => x.Selected).Count() > 0;
 
                 // Every get builds a new collection from the database, so raising "Shelves" after
                 // each save is what refreshes the bound list.
@@ -80,7 +80,7 @@ namespace RennoTec.ViewModels
                 {
                     Name = "マイ本棚",
                     Id = 0,
-                    Selected = isAllNotSelected ? false : true
+                    Selected = !anySelected
                 });
 
                 // Stored shelves come after the default entry, sorted by Order. The default entry
@@ -199,7 +199,7 @@ namespace RennoTec.ViewModels
         private int _SelectedIndex;
 
 
-        public string SignUppath
+        public string SignUpPath
         {
             get { return Models.API.NortaVioAuth.SignUpPath; }
         }
@@ -494,7 +494,7 @@ namespace RennoTec.ViewModels
             }
             catch (Exception)
             {
-                App.MessageLogs.Send(Resources.RevokeDiviceFailed, MessageType.Error, true);
+                App.MessageLogs.Send(Resources.RevokeDeviceFailed, MessageType.Error, true);
             }
             finally
             {
@@ -653,12 +653,12 @@ namespace RennoTec.ViewModels
                 {
                     // Find returns null for the default shelf (Id 0). Selecting it means clearing
                     // every stored selection.
-                    var defaultShelfs = context.Shelf.Where(x => x.Selected);
-                    if (defaultShelfs != null)
+                    var selectedShelves = context.Shelf.Where(x => x.Selected);
+                    if (selectedShelves != null)
                     {
-                        foreach (var defaultShelf in defaultShelfs)
+                        foreach (var selectedShelf in selectedShelves)
                         {
-                            defaultShelf.Selected = false;
+                            selectedShelf.Selected = false;
                         }
 
                         await context.SaveChangesAsync();
@@ -673,10 +673,10 @@ namespace RennoTec.ViewModels
 
                     // At most one stored shelf is expected to be Selected, so only the first one
                     // found is cleared.
-                    var exsistShelfFirst = context.Shelf.FirstOrDefault(x => x.Selected);
-                    if (exsistShelfFirst != null)
+                    var selectedShelf = context.Shelf.FirstOrDefault(x => x.Selected);
+                    if (selectedShelf != null)
                     {
-                        exsistShelfFirst.Selected = false;
+                        selectedShelf.Selected = false;
                     }
 
                     shelf.Selected = true;

@@ -25,7 +25,7 @@ namespace SimpleGAMeasurement
 		/// Shared across all instances as a one-at-a-time send flag: 0 means idle, 1 means a post
 		/// is in flight.
 		/// </summary>
-		private static long il = 0;
+		private static long sending = 0;
 
 		private ConcurrentQueue<FailedTrack> FallbackQueue = new ConcurrentQueue<FailedTrack>();
 
@@ -53,7 +53,7 @@ namespace SimpleGAMeasurement
 			try
 			{
 				// While another post is running, the hit is queued rather than sent in parallel.
-				if (Interlocked.CompareExchange(ref il, 1, 0) != 0)
+				if (Interlocked.CompareExchange(ref sending, 1, 0) != 0)
 				{
 					FallbackQueue.Enqueue(new FailedTrack(tracking));
 				}
@@ -66,14 +66,14 @@ namespace SimpleGAMeasurement
 					{
 						FallbackQueue.Enqueue(new FailedTrack(tracking));
 					}
-					Interlocked.Decrement(ref il);
+					Interlocked.Decrement(ref sending);
 				}
 			}
 			catch (Exception)
 			{
 				FallbackQueue.Enqueue(new FailedTrack(tracking));
 				// Resets the flag so a failed send does not block all later hits.
-				Interlocked.Exchange(ref il, 0);
+				Interlocked.Exchange(ref sending, 0);
 			}
 
 			// 溜まった分を送る
@@ -93,18 +93,18 @@ namespace SimpleGAMeasurement
 				{
 					// Stops when another post holds the flag; the next track call resumes the
 					// queue.
-					if (Interlocked.CompareExchange(ref il, 1, 0) != 0) break;
+					if (Interlocked.CompareExchange(ref sending, 1, 0) != 0) break;
 					var response = await client.PostAsync(Endpoint, new FormUrlEncodedContent(result.ToResendParams()));
 					if (response.ReasonPhrase == "OK")
 					{
 						FallbackQueue.TryDequeue(out result);
 					}
-					Interlocked.Decrement(ref il);
+					Interlocked.Decrement(ref sending);
 					if (response.ReasonPhrase != "OK") break;
 				}
 				catch
 				{
-					Interlocked.Exchange(ref il, 0);
+					Interlocked.Exchange(ref sending, 0);
 					break;
 				}
 			}

@@ -22,7 +22,7 @@ namespace RennoTec.Tests
             File.WriteAllText(pdf, "%PDF-1.4\n1 0 obj << /Title (Chapter One) /Parent 2 0 R >> endobj\n" + new string('x', 200_000) + "\n%%EOF");
             var generator = new EpubGenerator();
             var reports = new List<(int, double)>();
-            generator.PropertyChanged += (_, e) => reports.Add((generator.Phage, generator.ProgressPercentage));
+            generator.PropertyChanged += (_, e) => reports.Add((generator.Phase, generator.ProgressPercentage));
             var message = new NameValueCollection { { "bookId", "Imported|1" }, { "bookTitle", "sample.pdf" } };
 
             var saving = generator.SaveFromLocalForPdf(pdf, "", "password", null, message);
