@@ -546,9 +546,7 @@ namespace RennoTec.ViewModels
             var lines = data.Split('\n');
             var pairs = lines.Select(l => new { l, arr = l.Split(',') });
             var sortsEnumerable = pairs.Select(a => new SortOrder(a.arr[0], a.arr[1], (ListSortDirection)Enum.Parse(typeof(ListSortDirection), a.arr[2])));
-            var sorts = sortsEnumerable.ToList();
-            var result = new ObservableSynchronizedCollection<SortOrder>(sorts);
-            return result;
+            return new ObservableSynchronizedCollection<SortOrder>(sortsEnumerable);
         }
 
         private void ClearSearchWord()

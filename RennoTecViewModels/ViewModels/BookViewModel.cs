@@ -32,7 +32,6 @@ namespace RennoTec.ViewModels {
         public BookViewModel(Book book) {
             this.book = book;
             this.shelf = null;
-            var entities = RennoTecEntities.CurrentEntities;
         }
         
         public BookViewModel(Book book, Livet.ObservableSynchronizedCollection<BookViewModel> shelf = null) {
@@ -56,7 +55,7 @@ namespace RennoTec.ViewModels {
         }
 
         public DateTime? LastReadAt { 
-            get { return this.book == null ? (DateTime?)null : this.book.LastReadAt; }
+            get { return this.book == null ? null : this.book.LastReadAt; }
             set { this.book.LastReadAt = value; }
         }
 
@@ -325,12 +324,10 @@ namespace RennoTec.ViewModels {
             if (!HasLocalData)
                 return false;
 
-            bool found = false;
             // Paths ending in "epub" are searched by chapter text. Every other path is opened as a
             // zip and searched through its table of contents entry.
             if (this.book.Path.EndsWith("epub"))
             {
-                //1. openepub, loadchapter
                 // 全部閉じる: the using closes the opener on every way out, a throw included.
                 using var od = new EpubOpener(this.book, "password");
                 // Opening the book to search it also replaces the app-wide book data with this
@@ -340,9 +337,7 @@ namespace RennoTec.ViewModels {
 
                 // The result is taken while the opener is still open, because the chapter comes
                 // from it.
-                found = chapter.Match(parameter);
-
-                return found;
+                return chapter.Match(parameter);
             }
             else
             {
@@ -361,9 +356,7 @@ namespace RennoTec.ViewModels {
 
                     // Each table of contents item must carry a title member. The match is
                     // case-sensitive and ordinal, like the metadata checks.
-                    found = tocs.Any(d => ((dynamic)d).title.ToString().Contains(parameter));
-
-                    return found;
+                    return tocs.Any(d => ((dynamic)d).title.ToString().Contains(parameter));
                 }
                 else
                 {

@@ -148,10 +148,9 @@ namespace RennoTec.ViewModels
             try
             {
                 var profile = await Models.Settings.Current.LoadProfileAsync();
-                var item = profile;
                 // Shows the last name first, divided by a single space.
-                Name = item.user_profiles.last_name + " " + item.user_profiles.first_name;
-                Mail = item.notice_email;
+                Name = profile.user_profiles.last_name + " " + profile.user_profiles.first_name;
+                Mail = profile.notice_email;
             }
             catch (Exception e)
             {

@@ -1,4 +1,4 @@
-// Does each job of the analytics library the way an app would. Start the collect stand-in first
+// Uses each feature of the analytics library the way an app would. Start the collect stand-in first
 // and point SIMPLEGA_ENDPOINT at it (see README).
 using System;
 using System.IO;
