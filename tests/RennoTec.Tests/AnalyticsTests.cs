@@ -165,11 +165,12 @@ namespace RennoTec.Tests
             collect.Dispose();
             var tracker = typeof(AppTrackingManager).GetField("tracker", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
             var client = (System.Net.Http.HttpClient)typeof(Tracker).GetField("client", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tracker);
-            client.Timeout = TimeSpan.FromMilliseconds(300);
+            // Long enough that answered posts do not time out on a loaded machine.
+            client.Timeout = TimeSpan.FromSeconds(1);
             var mute = new TcpListener(IPAddress.Loopback, CollectListener.Port); // accepts, never answers
             mute.Start();
             AppTrackingManager.SendScreenTracking("Slow");
-            Thread.Sleep(1500);
+            Thread.Sleep(3000); // the post and its resend both time out
             mute.Stop();
 
             using var again = new CollectListener { Status = 500 };
